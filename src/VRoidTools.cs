@@ -413,4 +413,17 @@ public class VRoidTools : MonoBehaviour
         }
         return path;
     }
+
+    public static readonly string[] ArmorPieces = { "HairMesh", "ScrapHelmet", "ScrapGloves", "ScrapChest", "ScrapLegs", "ScrapBoots", "PaddedHelmet", "PaddedGloves", "PaddedChest", "PaddedLegs", "PaddedBoots", "IronHelmet", "IronGloves", "IronChest", "IronLegs", "IronBoots" };
+
+    /// <summary>
+    /// Sets the owner's hair and armor-piece fields to the model's objects of the same names.
+    /// </summary>
+    public static void FindArmorPieces(object owner, Transform model)
+    {
+        foreach (string piece in ArmorPieces)
+        {
+            owner.GetType().GetField(piece).SetValue(owner, model.FindChildContains(piece));
+        }
+    }
 }

@@ -114,6 +114,7 @@ public class XUiC_VRoidPreview : XUiController
                     // made only when the name differs.
                     if (vRoidModel.name == (vrm.name + "_VRoidModel"))
                     {
+                        UpdateArmorPieces(player);
                         RefreshBindings(true);
                         return;
                     }
@@ -133,6 +134,7 @@ public class XUiC_VRoidPreview : XUiController
                 vRoidModel.name = vrm.name + "_VRoidModel";
                 VRoidTools.SetBoneDefinition(vRoidModel);
                 ChangeShader(vRoidModel);
+                VRoidTools.FindArmorPieces(this, vRoidModel);
 
                 renderTextureSystem.SetTargetNoCopy(vRoidModel.gameObject, new Vector3(-0.005f, -2.575f, 10f), true, 1.000001f);
 
