@@ -1,13 +1,13 @@
 using System;
 using System.IO;
+using System.Runtime.CompilerServices;
 using UnityEngine;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 /// <summary>The host part shared by the tests: the mods loaded once, as the game loads them, from the
-/// test's Mods folder; then a fresh scene with the local player, and the sample avatar installed under
-/// the names given.</summary>
+/// test's Mods folder; then a fresh scene with the local player, and avatar bundles installed.</summary>
 public static class Host
 {
     public static readonly string ModsFolder = Path.Combine(AppContext.BaseDirectory, "Mods");
@@ -15,8 +15,21 @@ public static class Host
     public static readonly string Sample = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Sample.unity3d"));
     public static string LoadLog;
 
-    /// <summary>Installs each bundle (file name -> JSON) into Avatars, loads the mods the first time, and
-    /// spawns the local player on an empty scene.</summary>
+    /// <summary>Loads the mods when the tests are loaded, before any test touches the mod's types, as the
+    /// game loads them before play.</summary>
+    [ModuleInitializer]
+    internal static void LoadMods()
+    {
+        TextWriter console = Console.Out;
+        StringWriter log = new StringWriter();
+        Console.SetOut(log);
+        ModManager.LoadMods(ModsFolder);
+        Console.SetOut(console);
+        LoadLog = log.ToString();
+    }
+
+    /// <summary>Installs each bundle (file name -> JSON) into Avatars and spawns the local
+    /// player on an empty scene.</summary>
     public static EntityPlayerLocal Start(params (string file, string json)[] bundles)
     {
         Engine.Clear();
@@ -30,16 +43,7 @@ public static class Host
         }
         foreach ((string file, string json) in bundles)
         {
-            File.WriteAllText(Path.Combine(Avatars, file + ".unity3d"), json);
-        }
-        if (LoadLog == null)
-        {
-            TextWriter console = Console.Out;
-            StringWriter log = new StringWriter();
-            Console.SetOut(log);
-            ModManager.LoadMods(ModsFolder);
-            Console.SetOut(console);
-            LoadLog = log.ToString();
+            File.WriteAllText(Path.Combine(Avatars, file.Contains('.') ? file : file + ".unity3d"), json);
         }
         EntityPlayerLocal player = GameManager.Instance.World.SpawnPlayer<EntityPlayerLocal>("Player");
         Frames(1);
@@ -50,6 +54,17 @@ public static class Host
     public static (string, string) Bundle(string name, string extra = "")
     {
         return (name, Sample.Replace("\"Sample", "\"" + name).TrimEnd().TrimEnd('}') + extra + "}");
+    }
+
+    /// <summary>Runs frames until the condition holds, for what runs in the background (a download).</summary>
+    public static void FramesUntil(Func<bool> condition)
+    {
+        for (int i = 0; i < 500 && !condition(); i++)
+        {
+            Frames(1);
+            System.Threading.Thread.Sleep(5);
+        }
+        Frames(2);
     }
 
     public static void Frames(int count, float deltaTime = 0.02f)
@@ -66,6 +81,17 @@ public static class Host
         player.SetCVar("vrm_index", 1);
         player.SetCVar("vrmf_" + name, 1);
         Frames(2);
+    }
+
+    public static XUiC_CharacterFrameWindow OpenCharacterWindow(EntityPlayerLocal player)
+    {
+        player.PlayerUI.windowManager.Open("character", true);
+        return (XUiC_CharacterFrameWindow)player.PlayerUI.xui.windows["character"];
+    }
+
+    public static string Base64(string text)
+    {
+        return Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(text));
     }
 
     public static Animator BodyAnimator(EntityPlayer player)
