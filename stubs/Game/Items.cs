@@ -13,7 +13,7 @@ public class Inventory
 
     public ItemClass holdingItem => items[holdingItemIdx] ?? ItemClass.BareHands;
 
-    /// <summary>The host part's pick-up: the item and its model in the body's Gunjoint.</summary>
+    /// <summary>The host part's pick-up into the hand: the item and its model in the body's Gunjoint.</summary>
     public void SetItem(int _idx, ItemClass _item)
     {
         items[_idx] = _item;
@@ -26,7 +26,7 @@ public class Inventory
                 break;
             }
         }
-        updateHoldingItem();
+        setHeldItemByIndex(_idx);
     }
 
     public void setHeldItemByIndex(int _idx)
