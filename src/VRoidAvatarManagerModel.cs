@@ -38,7 +38,8 @@ public partial class VRoidAvatarManager : MonoBehaviour
 
         Transform reference = new GameObject("Reference").transform;
         reference.SetParent(model, false);
-        Instantiate(animator.GetBoneTransform(HumanBodyBones.Hips), reference).name = animator.GetBoneTransform(HumanBodyBones.Hips).name;
+        Transform hips = animator.GetBoneTransform(HumanBodyBones.Hips);
+        Instantiate(hips, reference).name = hips.name;
         animatorReference = reference.gameObject.AddComponent<Animator>();
         animatorReference.avatar = avatarDefault;
         animatorReference.runtimeAnimatorController = controllerDefault;
