@@ -166,7 +166,6 @@ namespace UnityEngine
         }
 
         public void SetLayerWeight(int layerIndex, float weight) => layerWeights[layerIndex] = weight;
-        public float GetLayerWeight(int layerIndex) => layerWeights.TryGetValue(layerIndex, out float weight) ? weight : 0f;
 
         public void SetIKPositionWeight(AvatarIKGoal goal, float value) => ikPositions[goal] = (value, GetIK(ikPositions, goal).position);
         public void SetIKPosition(AvatarIKGoal goal, Vector3 position) => ikPositions[goal] = (GetIK(ikPositions, goal).weight, position);

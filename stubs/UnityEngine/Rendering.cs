@@ -104,7 +104,6 @@ namespace UnityEngine
 
         public float GetFloat(string name) => floats.TryGetValue(name, out float value) ? value : 0f;
         public void SetFloat(string name, float value) => floats[name] = value;
-        public int GetInt(string name) => (int)GetFloat(name);
         public void SetInt(string name, int value) => floats[name] = value;
         public Color GetColor(string name) => colors.TryGetValue(name, out Color value) ? value : new Color(0f, 0f, 0f, 0f);
         public void SetColor(string name, Color value) => colors[name] = value;
