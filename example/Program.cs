@@ -10,6 +10,11 @@ using UnityEngine;
 
 string modsFolder = Path.Combine(AppContext.BaseDirectory, "Mods");
 string bundles = args.Length > 1 ? args[1] : Path.Combine(AppContext.BaseDirectory, "Avatars");
+if (!Directory.Exists(bundles))
+{
+    Console.WriteLine("The folder of avatar bundles does not exist: " + bundles);
+    return 1;
+}
 foreach (string bundle in Directory.GetFiles(bundles, "*.unity3d"))
 {
     File.Copy(bundle, Path.Combine(modsFolder, "Alter_VRoidPlugin", "Avatars", Path.GetFileName(bundle)), true);
@@ -25,13 +30,19 @@ for (int i = 0; i < 10; i++)
     Engine.Frame(0.02f);
 }
 PrintAvatar(player);
+return 0;
 
 // Kept apart from the top-level code, so the mod's types are looked up only once the mod is loaded.
 static void ChooseAvatar(EntityPlayerLocal player, string name)
 {
     XUiC_VRoidEntry[] entries = player.PlayerUI.xui.GetChildByType<XUiC_VRoidPreview>().GetChildrenByType<XUiC_VRoidEntry>();
-    XUiC_VRoidEntry entry = entries.First(e => e.file != null && (name == null || e.file == name));
+    XUiC_VRoidEntry entry = entries.FirstOrDefault(e => e.file != null && (name == null || e.file == name));
     Console.WriteLine("Avatars listed: " + string.Join(", ", entries.Where(e => e.file != null).Select(e => e.file)));
+    if (entry == null)
+    {
+        Console.WriteLine("No avatar named '" + name + "' is listed.");
+        return;
+    }
     entry.GetChildById("btn").Press();
 }
 
