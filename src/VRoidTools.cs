@@ -220,6 +220,7 @@ public class VRoidTools : MonoBehaviour
             yield return uwr.SendWebRequest();
             if (uwr.result != UnityWebRequest.Result.Success)
             {
+                manager.isDownloading = false;
             }
             else
             {

@@ -7,7 +7,7 @@ public class CameraTests
     [Fact]
     public void ViewAndCameraAreFittedToTheAvatar()
     {
-        EntityPlayerLocal player = Host.Start(Host.Bundle("Sample"));
+        EntityPlayerLocal player = Host.Start(Host.Bundle("Sample"), ("Chestless", Host.Bundle("Chestless").Item2.Replace("\"UpperChest\":\"J_Bip_C_UpperChest\",", "")));
         player.inventory.SetItem(0, new ItemClass("gunPistol", 1, "", new ItemActionRanged()));
         Transform arms = player.GetComponent<AvatarLocalPlayerController>().fpsArms.Animator.transform;
         ChangeCamera(player);
@@ -50,6 +50,12 @@ public class CameraTests
         player.vp_FPCamera.Angle = new Vector2(30f, 0f);
         Host.Frames(1);
         Quaternion before = spine.localRotation;
+        Host.Frames(1);
+        Assert.Equal(10f, (Quaternion.Inverse(before) * spine.localRotation).eulerAngles.x, 3);
+        player.SetCVar("vrmf_Sample", 0);
+        Host.Wear(player, "Chestless");
+        spine = Host.BodyAnimator(player).GetBoneTransform(HumanBodyBones.Spine);
+        before = spine.localRotation;
         Host.Frames(1);
         Assert.Equal(10f, (Quaternion.Inverse(before) * spine.localRotation).eulerAngles.x, 3);
 

@@ -94,13 +94,20 @@ namespace Harmony
 
                             vRoid.animatorVRoid.GetBoneTransform(HumanBodyBones.Spine).rotation *= Quaternion.Euler(LeftRight, 0f, 0f);
                             vRoid.animatorVRoid.GetBoneTransform(HumanBodyBones.Chest).rotation *= Quaternion.Euler(LeftRight, 0f, 0f);
-                            vRoid.animatorVRoid.GetBoneTransform(HumanBodyBones.UpperChest).rotation *= Quaternion.Euler(LeftRight, 0f, 0f);
+                            // UpperChest is an optional bone: a rig without it turns only the two others.
+                            if (vRoid.animatorVRoid.GetBoneTransform(HumanBodyBones.UpperChest) != null)
+                            {
+                                vRoid.animatorVRoid.GetBoneTransform(HumanBodyBones.UpperChest).rotation *= Quaternion.Euler(LeftRight, 0f, 0f);
+                            }
 
                             // The reference animator gets the same amount about its Y axis instead
                             // of X, since its bones are rotated on a different local axis.
                             vRoid.animatorReference.GetBoneTransform(HumanBodyBones.Spine).rotation *= Quaternion.Euler(0f, LeftRight, 0f);
                             vRoid.animatorReference.GetBoneTransform(HumanBodyBones.Chest).rotation *= Quaternion.Euler(0f, LeftRight, 0f);
-                            vRoid.animatorReference.GetBoneTransform(HumanBodyBones.UpperChest).rotation *= Quaternion.Euler(0f, LeftRight, 0f);
+                            if (vRoid.animatorReference.GetBoneTransform(HumanBodyBones.UpperChest) != null)
+                            {
+                                vRoid.animatorReference.GetBoneTransform(HumanBodyBones.UpperChest).rotation *= Quaternion.Euler(0f, LeftRight, 0f);
+                            }
                         }
                     }
                 }

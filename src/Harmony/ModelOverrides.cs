@@ -179,7 +179,7 @@ namespace Harmony
                 {
                     VRoidAvatarManager VRMAvatarManager = entityPlayer.gameObject.GetComponent<VRoidAvatarManager>();
 
-                    if (VRMAvatarManager != null && VRMAvatarManager.animatorVRoid != null)
+                    if (VRMAvatarManager != null && VRMAvatarManager.animatorVRoid != null && VRMAvatarManager.animatorReference != null)
                     {
                         // The UseItem trigger is cleared so the stock use state won't play along
                         // with the direct clip.
@@ -265,6 +265,12 @@ namespace Harmony
 
         public static void Postfix(Animator animator, ref float ___originalMeleeAttackSpeed, ref float ___ImpactDuration)
         {
+            // The Reference animator's state was skipped above, so its fields were not set anew.
+            if (animator.transform.name == "Reference")
+            {
+                return;
+            }
+
             // Attack speed is scaled by 1.15 and impact duration by 0.8 on every state entry, and
             // that speed is copied to the Reference animator so both stay in step.
             ___originalMeleeAttackSpeed = ___originalMeleeAttackSpeed * 1.15f;
