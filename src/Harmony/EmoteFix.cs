@@ -146,7 +146,7 @@ namespace Harmony
                     __instance.CreateRadialEntry(8, "ui_game_symbol_lightbulb", "UIAtlas", "", Localization.Get("xuiWPcreative"), false);
                 }
 
-                __instance.SetCommonData(UIUtils.ButtonIcon.RadialMenu, new XUiC_Radial.CommandHandlerDelegate(VRoidGestures.HandleMenuCommand), null, -1, false, null);
+                __instance.SetCommonData(UIUtils.ButtonIcon.RadialMenu, VRoidGestures.HandleMenuCommand, null, -1, false, null);
 
                 return false;
             }
@@ -173,9 +173,7 @@ namespace Harmony
                 {
                     if (Input.GetMouseButton(0))
                     {
-                        XUiC_Radial.RadialContextAbs context = ___context;
-                        XUiC_Radial.CommandHandlerDelegate commandHandler = ___commandHandler;
-                        commandHandler(__instance, ___selectedIndex, context);
+                        ___commandHandler(__instance, ___selectedIndex, ___context);
                     }
                 }
             }

@@ -144,9 +144,7 @@ namespace Harmony
         /// </summary>
         public static bool Prefix(ref bool __result, ItemActionData _actionData)
         {
-            EntityAlive entityAlive = _actionData.invData.holdingEntity;
-
-            EntityPlayer entityPlayer = entityAlive as EntityPlayer;
+            EntityPlayer entityPlayer = _actionData.invData.holdingEntity as EntityPlayer;
 
             // A non-player holder makes entityPlayer null here.
             if (entityPlayer.HasVRoid() && (!(entityPlayer is EntityPlayerLocal) || !entityPlayer.TrueFPV()))
@@ -298,13 +296,10 @@ namespace Harmony
                             offset = -cameraTransform.localPosition.z - 0.2f;
                         }
 
-                        float currentLerp;
-
                         // aimLerp moves at 4 per second toward 1 while aiming and toward 0
                         // otherwise, clamped to [0,1], so the aim push eases in and out over about
                         // a quarter second.
-                        vRoid.aimLerp = currentLerp = vRoid.aimLerp + Time.deltaTime * (playerLocal.AimingGun ? 4f : -4f);
-                        vRoid.aimLerp = Mathf.Clamp01(currentLerp);
+                        vRoid.aimLerp = Mathf.Clamp01(vRoid.aimLerp + Time.deltaTime * (playerLocal.AimingGun ? 4f : -4f));
 
                         float currentOffset = Mathf.Lerp(0f, offset, vRoid.aimLerp);
 
@@ -318,8 +313,7 @@ namespace Harmony
 
                         // closeLerp rises at 3 per second inside an elevator, blending the camera
                         // toward a fixed over-shoulder spot at head height.
-                        vRoid.closeLerp = currentLerp = vRoid.closeLerp + Time.deltaTime * (playerLocal.IsInElevator() ? 3f : -3f);
-                        vRoid.closeLerp = Mathf.Clamp01(currentLerp);
+                        vRoid.closeLerp = Mathf.Clamp01(vRoid.closeLerp + Time.deltaTime * (playerLocal.IsInElevator() ? 3f : -3f));
 
                         if (vRoid.closeLerp > 0f && !playerLocal.VRoidFPV())
                         {
@@ -328,7 +322,7 @@ namespace Harmony
                             cameraTransform.localPosition = Vector3.Lerp(cameraTransform.localPosition, currentPosition, vRoid.closeLerp);
                         }
 
-                        if (playerLocal.VRoidFPV() && !(bool)playerLocal.AttachedToEntity)
+                        if (playerLocal.VRoidFPV() && !playerLocal.AttachedToEntity)
                         {
                             float currentRotation = cameraTransform.localEulerAngles.x;
 
@@ -343,8 +337,7 @@ namespace Harmony
 
                             Vector3 pullPosition = playerLocal.RootTransform.forward * correctionForward - playerLocal.RootTransform.up * correctionUpward;
 
-                            vRoid.crouchLerp = currentLerp = vRoid.crouchLerp + Time.deltaTime * (playerLocal.Crouching ? 3 : -3);
-                            vRoid.crouchLerp = Mathf.Clamp01(currentLerp);
+                            vRoid.crouchLerp = Mathf.Clamp01(vRoid.crouchLerp + Time.deltaTime * (playerLocal.Crouching ? 3 : -3));
 
                             // The FPV camera sits at head height above the root and drops by up to
                             // 0.25 as crouchLerp reaches 1.
@@ -368,16 +361,12 @@ namespace Harmony
                             // as tracked by switchedFirstPerson.
                             if (!vRoid.switchedFirstPerson)
                             {
-                                Renderer[] rendererArr = vRoid.VRoidTransform.GetComponentsInChildren<Renderer>();
-
-                                foreach (Renderer renderer in rendererArr)
+                                foreach (Renderer renderer in vRoid.VRoidTransform.GetComponentsInChildren<Renderer>())
                                 {
                                     renderer.shadowCastingMode = ShadowCastingMode.Off;
                                 }
 
-                                rendererArr = vRoid.animatorReference.GetComponentsInChildren<Renderer>();
-
-                                foreach (Renderer renderer in rendererArr)
+                                foreach (Renderer renderer in vRoid.animatorReference.GetComponentsInChildren<Renderer>())
                                 {
                                     renderer.shadowCastingMode = ShadowCastingMode.Off;
                                 }
@@ -391,11 +380,9 @@ namespace Harmony
 
                             // Leaving FPV, or riding an entity, turns shadows back on for the
                             // VRoid model only.
-                            if (vRoid.switchedFirstPerson || (bool)playerLocal.AttachedToEntity)
+                            if (vRoid.switchedFirstPerson || playerLocal.AttachedToEntity)
                             {
-                                Renderer[] rendererArr = vRoid.VRoidTransform.GetComponentsInChildren<Renderer>();
-
-                                foreach (Renderer renderer in rendererArr)
+                                foreach (Renderer renderer in vRoid.VRoidTransform.GetComponentsInChildren<Renderer>())
                                 {
                                     renderer.shadowCastingMode = ShadowCastingMode.On;
                                 }

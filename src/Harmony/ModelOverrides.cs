@@ -33,16 +33,16 @@ namespace Harmony
 
                     if (VRoidTools.BoneEquivalent(ref bone, ref ___local_rotation, path))
                     {
-                        string prefabTemp = VRoidTools.GetGameObjectRelativePath(vRoid.animatorVRoid.GetBoneTransform(bone));
+                        string bonePath = VRoidTools.GetGameObjectRelativePath(vRoid.animatorVRoid.GetBoneTransform(bone));
 
                         // When the matching VRoid bone gives an empty path, the attach is skipped
                         // entirely.
-                        if (prefabTemp == "")
+                        if (bonePath == "")
                         {
                             return false;
                         }
 
-                        ___parent_transform_path = VRoidTools.GetGameObjectRelativePath(vRoid.animatorVRoid.GetBoneTransform(bone));
+                        ___parent_transform_path = bonePath;
                     }
                 }
             }
@@ -228,9 +228,9 @@ namespace Harmony
         {
             EntityAlive entityAlive = _actionData.invData.holdingEntity;
 
-            int heldItemIndex = _actionData.invData.item.HoldType.Value;
+            int holdType = _actionData.invData.item.HoldType.Value;
 
-            if (HoldTypes.Contains(heldItemIndex))
+            if (HoldTypes.Contains(holdType))
             {
                 // A cvar that has never been set reads as 0, so the first hit passes at once.
                 if (Time.time > entityAlive.GetCVar("lastTimeHitLong") + 0.5f)
