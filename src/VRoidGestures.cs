@@ -81,7 +81,7 @@ public class VRoidGestures : MonoBehaviour
         player.PlayerUI.xui.RadialWindow.CreateRadialEntry(12, "wave", "UIAtlas", "", "Wave", false);
         player.PlayerUI.xui.RadialWindow.CreateRadialEntry(13, "backflip", "UIAtlas", "", "Backflip", false);
 
-        player.PlayerUI.xui.RadialWindow.SetCommonData(GUI_2.UIUtils.ButtonIcon.X, new XUiC_Radial.CommandHandlerDelegate(handleGestureCommand), null, -1, false, null);
+        player.PlayerUI.xui.RadialWindow.SetCommonData(GUI_2.UIUtils.ButtonIcon.X, handleGestureCommand, null, -1, false, null);
 
     }
 
@@ -110,10 +110,9 @@ public class VRoidGestures : MonoBehaviour
         float duration = manager.animatorVRoid.GetCurrentAnimatorStateInfo(0).length;
 
         playerUI.windowManager.Open("timer", true, false, true);
-        XUiC_Timer childByType = playerUI.xui.GetChildByType<XUiC_Timer>();
-        TimerEventData timerEventData = new TimerEventData();
+        XUiC_Timer timer = playerUI.xui.GetChildByType<XUiC_Timer>();
 
-        childByType.SetTimer(duration - 0.5f, timerEventData, -1f, "");
+        timer.SetTimer(duration - 0.5f, new TimerEventData(), -1f, "");
 
         yield return new WaitForSeconds(duration - 0.5f);
 

@@ -50,7 +50,7 @@ public class VRoidTools : MonoBehaviour
     }
     public static void ChangeShader(Transform root)
     {
-        Material shader = DataLoader.LoadAsset<Material>("#@modfolder(Alter_VRoidPlugin):Resources/ToonShader.unity3d?ToonMaterial");
+        Material toonMaterial = DataLoader.LoadAsset<Material>("#@modfolder(Alter_VRoidPlugin):Resources/ToonShader.unity3d?ToonMaterial");
 
         foreach (Renderer renderer in root.GetComponentsInChildren<Renderer>())
         {
@@ -87,7 +87,7 @@ public class VRoidTools : MonoBehaviour
                 Texture normalMap = materials[i].GetTexture("_BumpMap");
                 float normalScale = materials[i].GetFloat("_BumpScale");
 
-                materials[i].shader = shader.shader;
+                materials[i].shader = toonMaterial.shader;
                 materials[i].SetColor("_MainColor", mainColor);
                 materials[i].SetFloat("_EnableTextureTransparent", 1);
 
@@ -150,11 +150,11 @@ public class VRoidTools : MonoBehaviour
     public static string GetModelName(EntityPlayer player)
     {
 
-        string CVarName = VRoidTools.GetCvarContains(player, "vrmf_");
+        string cvarName = GetCvarContains(player, "vrmf_");
 
-        if (CVarName != "")
+        if (cvarName != "")
         {
-            return CVarName.Replace("vrmf_", "") + "_VRoidModel";
+            return cvarName.Replace("vrmf_", "") + "_VRoidModel";
         }
 
         return "";
@@ -208,12 +208,12 @@ public class VRoidTools : MonoBehaviour
             {}
             string url = Utils.FromBase64(Utils.FromBase64(modelUrlCVar.Replace("vrmurl_", "")));
             manager.isDownloading = true;
-            manager.DownloadCoroutine = manager.StartCoroutine(Start(manager, animator, vRoidModel_old, url, modelCVar));
+            manager.DownloadCoroutine = manager.StartCoroutine(DownloadModel(manager, animator, vRoidModel_old, url, modelCVar));
         }
         
         return null;
     }   
-    public static IEnumerator Start(VRoidAvatarManager manager, Animator animator, Transform vRoidModel_old, string url, string name)
+    public static IEnumerator DownloadModel(VRoidAvatarManager manager, Animator animator, Transform vRoidModel_old, string url, string name)
     {
         using (UnityWebRequest uwr = UnityWebRequestAssetBundle.GetAssetBundle(url))
         {
@@ -283,7 +283,7 @@ public class VRoidTools : MonoBehaviour
                 for (int j = 0; j < helper.ColliderGroups.Count; j++)
                 {
 
-                    VRMSpringBoneColliderGroup colliderGroup = generateColliderGroups(helper.ColliderGroups[j], root);
+                    VRMSpringBoneColliderGroup colliderGroup = GenerateColliderGroup(helper.ColliderGroups[j], root);
                     if (colliderGroup != null)
                     {
                         springBone.ColliderGroups.Add(colliderGroup);
@@ -292,7 +292,7 @@ public class VRoidTools : MonoBehaviour
             }
         }
     }
-    public static VRMSpringBoneColliderGroup generateColliderGroups(string str, Transform root)
+    public static VRMSpringBoneColliderGroup GenerateColliderGroup(string str, Transform root)
     {
         string[] splitter = str.Split('=');
 
@@ -406,7 +406,7 @@ public class VRoidTools : MonoBehaviour
         }
 
 
-        String path = transform.name;
+        string path = transform.name;
         while (!transform.name.Contains("_VRoidModel"))
         {
             transform = transform.parent;

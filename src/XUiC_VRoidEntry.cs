@@ -40,8 +40,8 @@ public class XUiC_VRoidEntry : XUiController
         }
         player.SetCVar("vrmf_" + file, 1);
 
-        EntityPlayerLocal player1 = GameManager.Instance.World.GetPrimaryPlayer();
-        VRoidAvatarList list = player1.gameObject.GetComponent<VRoidAvatarList>();
+        EntityPlayerLocal primaryPlayer = GameManager.Instance.World.GetPrimaryPlayer();
+        VRoidAvatarList list = primaryPlayer.gameObject.GetComponent<VRoidAvatarList>();
         if (list != null)
         {
             if (list.AvatarURLList.TryGetValue(file, out string url))

@@ -36,16 +36,16 @@ public class XUiC_VRoidPreview : XUiController
         viewComponent.IsVisible = true;
         GetChildById("btnReset").OnPress += BtnReset_OnPressed;
         GetChildById("btnFPV").OnPress += BtnFPV_OnPressed;
-        GetChildById("btnLeft").OnHold += new XUiEvent_OnHeldHandler((XUiController _sender, XUiController.EHoldType _event, float _duration, float _timedEvent) =>
+        GetChildById("btnLeft").OnHold += (_sender, _event, _duration, _timedEvent) =>
         {
             // Holding left gives +1, holding right gives -1, release gives 0; Update turns this
             // into 90 degrees per second.
             direction = _event == XUiController.EHoldType.Holding ? 1 : 0;
-        });
-        GetChildById("btnRight").OnHold += new XUiEvent_OnHeldHandler((XUiController _sender, XUiController.EHoldType _event, float _duration, float _timedEvent) =>
+        };
+        GetChildById("btnRight").OnHold += (_sender, _event, _duration, _timedEvent) =>
         {
             direction = _event == XUiController.EHoldType.Holding ? -1 : 0;
-        });
+        };
     }
 
     public override void Update(float _dt)
@@ -84,9 +84,8 @@ public class XUiC_VRoidPreview : XUiController
             {
                 while (list.AvatarList.Count > index && itemControllers.Length > index)
                 {
-                    int _class = index;
                     string path = list.AvatarList[index];
-                    XUiC_VRoidEntry entry = (XUiC_VRoidEntry)itemControllers[_class];
+                    XUiC_VRoidEntry entry = (XUiC_VRoidEntry)itemControllers[index];
 
                     // A new material is created for every entry.
                     Material material = new Material(Shader.Find("Unlit/Premultiplied Colored"));
@@ -157,19 +156,19 @@ public class XUiC_VRoidPreview : XUiController
     {
         foreach (Renderer renderer in root.GetComponentsInChildren<Renderer>())
         {
-            Material[] array = renderer.materials;
-            for (int i = 0; i < array.Length; i++)
+            Material[] materials = renderer.materials;
+            for (int i = 0; i < materials.Length; i++)
             {
-                array[i].SetInt("_SrcBlend", 1);
-                array[i].SetInt("_DstBlend", 0);
-                array[i].SetInt("_ZWrite", 1);
-                array[i].SetInt("_AlphaToMask", 1);
-                array[i].EnableKeyword("_ALPHATEST_ON");
-                array[i].DisableKeyword("_ALPHABLEND_ON");
-                array[i].DisableKeyword("_ALPHAPREMULTIPLY_ON");
+                materials[i].SetInt("_SrcBlend", 1);
+                materials[i].SetInt("_DstBlend", 0);
+                materials[i].SetInt("_ZWrite", 1);
+                materials[i].SetInt("_AlphaToMask", 1);
+                materials[i].EnableKeyword("_ALPHATEST_ON");
+                materials[i].DisableKeyword("_ALPHABLEND_ON");
+                materials[i].DisableKeyword("_ALPHAPREMULTIPLY_ON");
             }
             // The edited copies take effect only once the array is assigned back.
-            renderer.materials = array;
+            renderer.materials = materials;
         }
     }
 

@@ -90,23 +90,23 @@ namespace Harmony
                             // Camera pitch is clamped to ±45 and divided by three, so each of the
                             // three bones turns at most 15 degrees; for example 30 becomes 10 per
                             // bone, 30 in total.
-                            float LeftRight = Mathf.Clamp(entityPlayerLocal.vp_FPCamera.Angle.x, -45f, 45f) / 3f;
+                            float pitch = Mathf.Clamp(entityPlayerLocal.vp_FPCamera.Angle.x, -45f, 45f) / 3f;
 
-                            vRoid.animatorVRoid.GetBoneTransform(HumanBodyBones.Spine).rotation *= Quaternion.Euler(LeftRight, 0f, 0f);
-                            vRoid.animatorVRoid.GetBoneTransform(HumanBodyBones.Chest).rotation *= Quaternion.Euler(LeftRight, 0f, 0f);
+                            vRoid.animatorVRoid.GetBoneTransform(HumanBodyBones.Spine).rotation *= Quaternion.Euler(pitch, 0f, 0f);
+                            vRoid.animatorVRoid.GetBoneTransform(HumanBodyBones.Chest).rotation *= Quaternion.Euler(pitch, 0f, 0f);
                             // UpperChest is an optional bone: a rig without it turns only the two others.
                             if (vRoid.animatorVRoid.GetBoneTransform(HumanBodyBones.UpperChest) != null)
                             {
-                                vRoid.animatorVRoid.GetBoneTransform(HumanBodyBones.UpperChest).rotation *= Quaternion.Euler(LeftRight, 0f, 0f);
+                                vRoid.animatorVRoid.GetBoneTransform(HumanBodyBones.UpperChest).rotation *= Quaternion.Euler(pitch, 0f, 0f);
                             }
 
                             // The reference animator gets the same amount about its Y axis instead
                             // of X, since its bones are rotated on a different local axis.
-                            vRoid.animatorReference.GetBoneTransform(HumanBodyBones.Spine).rotation *= Quaternion.Euler(0f, LeftRight, 0f);
-                            vRoid.animatorReference.GetBoneTransform(HumanBodyBones.Chest).rotation *= Quaternion.Euler(0f, LeftRight, 0f);
+                            vRoid.animatorReference.GetBoneTransform(HumanBodyBones.Spine).rotation *= Quaternion.Euler(0f, pitch, 0f);
+                            vRoid.animatorReference.GetBoneTransform(HumanBodyBones.Chest).rotation *= Quaternion.Euler(0f, pitch, 0f);
                             if (vRoid.animatorReference.GetBoneTransform(HumanBodyBones.UpperChest) != null)
                             {
-                                vRoid.animatorReference.GetBoneTransform(HumanBodyBones.UpperChest).rotation *= Quaternion.Euler(0f, LeftRight, 0f);
+                                vRoid.animatorReference.GetBoneTransform(HumanBodyBones.UpperChest).rotation *= Quaternion.Euler(0f, pitch, 0f);
                             }
                         }
                     }

@@ -70,18 +70,18 @@ namespace Harmony
         {
             if (__instance.HasVRoid())
             {
-                VRoidAvatarManager vroid = __instance.GetComponent<VRoidAvatarManager>();
+                VRoidAvatarManager vRoid = __instance.GetComponent<VRoidAvatarManager>();
 
-                if (vroid != null)
+                if (vRoid != null)
                 {
                     // Switching the VRoid animator's object off and back on resets its state after
                     // detaching from a vehicle or seat.
-                    vroid.animatorVRoid.gameObject.SetActive(false);
-                    vroid.animatorVRoid.gameObject.SetActive(true);
+                    vRoid.animatorVRoid.gameObject.SetActive(false);
+                    vRoid.animatorVRoid.gameObject.SetActive(true);
 
-                    if (vroid.playerLocal != null && !__instance.TrueFPV())
+                    if (vRoid.playerLocal != null && !__instance.TrueFPV())
                     {
-                        VRoidTools.RefreshCamera(vroid.playerLocal);
+                        VRoidTools.RefreshCamera(vRoid.playerLocal);
                     }
                 }
             }
@@ -177,35 +177,35 @@ namespace Harmony
             {
                 if (HoldTypes.Contains(entityPlayer.inventory.holdingItem.HoldType.Value))
                 {
-                    VRoidAvatarManager VRMAvatarManager = entityPlayer.gameObject.GetComponent<VRoidAvatarManager>();
+                    VRoidAvatarManager vRoid = entityPlayer.gameObject.GetComponent<VRoidAvatarManager>();
 
-                    if (VRMAvatarManager != null && VRMAvatarManager.animatorVRoid != null && VRMAvatarManager.animatorReference != null)
+                    if (vRoid != null && vRoid.animatorVRoid != null && vRoid.animatorReference != null)
                     {
                         // The UseItem trigger is cleared so the stock use state won't play along
                         // with the direct clip.
-                        VRMAvatarManager.animatorVRoid.ResetTrigger("UseItem");
-                        VRMAvatarManager.animatorReference.ResetTrigger("UseItem");
+                        vRoid.animatorVRoid.ResetTrigger("UseItem");
+                        vRoid.animatorReference.ResetTrigger("UseItem");
 
                         switch (entityPlayer.inventory.holdingItem.HoldType.Value)
                         {
                             case 3:
-                                VRMAvatarManager.animatorVRoid.Play("FemaleFoodUse", 1);
-                                VRMAvatarManager.animatorReference.Play("FemaleFoodUse", 1);
+                                vRoid.animatorVRoid.Play("FemaleFoodUse", 1);
+                                vRoid.animatorReference.Play("FemaleFoodUse", 1);
                                 break;
 
                             case 14:
-                                VRMAvatarManager.animatorVRoid.Play("FemaleHandleLargeUse", 1);
-                                VRMAvatarManager.animatorReference.Play("FemaleHandleLargeUse", 1);
+                                vRoid.animatorVRoid.Play("FemaleHandleLargeUse", 1);
+                                vRoid.animatorReference.Play("FemaleHandleLargeUse", 1);
                                 break;
 
                             case 16:
-                                VRMAvatarManager.animatorVRoid.Play("FemaleHandleSmallUse", 1);
-                                VRMAvatarManager.animatorReference.Play("FemaleHandleSmallUse", 1);
+                                vRoid.animatorVRoid.Play("FemaleHandleSmallUse", 1);
+                                vRoid.animatorReference.Play("FemaleHandleSmallUse", 1);
                                 break;
 
                             case 31:
-                                VRMAvatarManager.animatorVRoid.Play("FemaleParcelUse", 1);
-                                VRMAvatarManager.animatorReference.Play("FemaleParcelUse", 1);
+                                vRoid.animatorVRoid.Play("FemaleParcelUse", 1);
+                                vRoid.animatorReference.Play("FemaleParcelUse", 1);
                                 break;
                         }
                     }
@@ -283,11 +283,11 @@ namespace Harmony
 
             if (eventBridge != null && eventBridge.entity != null)
             {
-                VRoidAvatarManager VRMAvatarManager = eventBridge.entity.gameObject.GetComponent<VRoidAvatarManager>();
+                VRoidAvatarManager vRoid = eventBridge.entity.gameObject.GetComponent<VRoidAvatarManager>();
 
-                if (VRMAvatarManager != null && VRMAvatarManager.animatorReference != null)
+                if (vRoid != null && vRoid.animatorReference != null)
                 {
-                    VRMAvatarManager.animatorReference.SetFloat("MeleeAttackSpeed", ___originalMeleeAttackSpeed);
+                    vRoid.animatorReference.SetFloat("MeleeAttackSpeed", ___originalMeleeAttackSpeed);
                 }
             }
         }
