@@ -1,10 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-
-
-
-
 public class VRMSpringBoneHelper : MonoBehaviour
 {
 	public float m_stiffnessForce;

@@ -11,7 +11,7 @@ public class VRoidAvatarList : MonoBehaviour
     public Dictionary<string, string> AvatarURLList = new Dictionary<string, string>();
     public void Start()
     {
-        string[] files = Directory.GetFiles(Path.GetDirectoryName((Assembly.GetExecutingAssembly().Location)) + "/Avatars/");
+        string[] files = Directory.GetFiles(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "/Avatars/");
 
         foreach (string file in files)
         {
