@@ -208,12 +208,12 @@ public class VRoidTools : MonoBehaviour
             {}
             string url = Utils.FromBase64(Utils.FromBase64(modelUrlCVar.Replace("vrmurl_", "")));
             manager.isDownloading = true;
-            manager.DownloadCoroutine = manager.StartCoroutine(DownloadModel(manager, animator, vRoidModel_old, url, modelCVar));
+            manager.DownloadCoroutine = manager.StartCoroutine(Start(manager, animator, vRoidModel_old, url, modelCVar));
         }
         
         return null;
     }   
-    public static IEnumerator DownloadModel(VRoidAvatarManager manager, Animator animator, Transform vRoidModel_old, string url, string name)
+    public static IEnumerator Start(VRoidAvatarManager manager, Animator animator, Transform vRoidModel_old, string url, string name)
     {
         using (UnityWebRequest uwr = UnityWebRequestAssetBundle.GetAssetBundle(url))
         {
